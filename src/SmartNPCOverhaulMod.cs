@@ -7,6 +7,8 @@ using MelonLoader;
 using UnityEngine;
 using UnityEngine.AI;
 
+[assembly: MelonInfo(typeof(SmartNPCOverhaul.SmartNPCOverhaulMod), "SmartNPCOverhaul", "1.0.0", "SmartNPCOverhaul developers")]
+
 namespace SmartNPCOverhaul;
 
 public sealed class SmartNPCOverhaulMod : MelonMod
