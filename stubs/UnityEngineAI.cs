@@ -41,8 +41,9 @@ public sealed class NavMeshAgent : Component
 
     public bool SetDestination(Vector3 target)
     {
-        if (isOnNavMesh)
-            destination = target;
-        return isOnNavMesh;
+        if (!isOnNavMesh)
+            return false;
+        destination = target;
+        return true;
     }
 }
