@@ -30,7 +30,7 @@ Player.RightHand = new GameObject().AddComponent<Hand>();
 
 for (int frame = 1; frame <= 120; frame++)
 {
-    (Time.deltaTime, Time.unscaledTime) = (1f / 60f, frame / 60f);
+    (Time.unscaledDeltaTime, Time.unscaledTime) = (1f / 60f, frame / 60f);
     Player.RightHand.transform.position = new Vector3(-1.5f + frame % 30 * 0.1f, 1.2f, 0f);
     mod.OnUpdate();
 }

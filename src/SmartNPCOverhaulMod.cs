@@ -58,7 +58,7 @@ public sealed class SmartNPCOverhaulMod : MelonMod
 
         Vector3 leftPosition = leftHand.transform.position;
         Vector3 rightPosition = rightHand.transform.position;
-        float deltaTime = Time.deltaTime;
+        float deltaTime = Time.unscaledDeltaTime;
 
         // The first frame after hands reappear only records positions; without this guard the
         // velocity would span the whole gap since the hands were last seen and could trigger a

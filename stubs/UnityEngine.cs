@@ -31,8 +31,7 @@ public static class Mathf
 
 public static class Time
 {
-    public static float unscaledTime { get; set; }
-    public static float deltaTime { get; set; }
+    public static float unscaledTime, deltaTime, unscaledDeltaTime;
 }
 
 public class Object

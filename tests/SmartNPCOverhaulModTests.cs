@@ -116,6 +116,7 @@ public sealed class SmartNPCOverhaulModTests
         agent.destination = Vector3.up;
         Player.RightHand.transform.position = new Vector3(0.5f, 1f, 0f);
         Frame(ShortFrame);
+        Time.deltaTime = ShortFrame / 4f;
         SwingPast(0f, 0.05f);
         SwingPast(1.8f, 0.125f);
         agent.areaMask = 1 << 1;
@@ -148,7 +149,7 @@ public sealed class SmartNPCOverhaulModTests
 
     private void Frame(float deltaTime)
     {
-        (Time.deltaTime, Time.unscaledTime) = (deltaTime, Time.unscaledTime + deltaTime);
+        (Time.unscaledDeltaTime, Time.unscaledTime) = (deltaTime, Time.unscaledTime + deltaTime);
         _mod.OnUpdate();
     }
 
