@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BoneLib;
+using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppSLZ.Marrow;
 using Il2CppSLZ.Marrow.AI;
 using Il2CppSLZ.Marrow.PuppetMasta;
@@ -78,8 +79,8 @@ public sealed class SmartNPCOverhaulMod : MelonMod
     {
         // Grips are gathered once per scan and shared by every brain, instead of being searched
         // again for each enemy.
-        Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<AIBrain> brains = UnityEngine.Object.FindObjectsOfType<AIBrain>();
-        Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<Grip> grips = UnityEngine.Object.FindObjectsOfType<Grip>();
+        Il2CppArrayBase<AIBrain> brains = UnityEngine.Object.FindObjectsOfType<AIBrain>();
+        Il2CppArrayBase<Grip> grips = UnityEngine.Object.FindObjectsOfType<Grip>();
 
         for (int i = 0; i < brains.Length; i++)
         {
@@ -189,9 +190,9 @@ public sealed class SmartNPCOverhaulMod : MelonMod
         return agent.SetDestination(hit.position);
     }
 
-    private static void TryPickUpNearbyGun(AIBrain brain, Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<Grip> grips)
+    private static void TryPickUpNearbyGun(AIBrain brain, Il2CppArrayBase<Grip> grips)
     {
-        Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<Hand> hands = brain.GetComponentsInChildren<Hand>(true);
+        Il2CppArrayBase<Hand> hands = brain.GetComponentsInChildren<Hand>(true);
         if (hands.Length == 0)
             return;
 
