@@ -168,9 +168,8 @@ public sealed class SmartNPCOverhaulMod : MelonMod
         if (hand == null || handVelocity.sqrMagnitude < (DodgeHandSpeed * DodgeHandSpeed))
             return false;
 
-        // A squared distance of 4 means the hand must be within 2 units of the enemy's root,
-        // matching DodgeDistance.
-        if ((brain.transform.position - hand.transform.position).sqrMagnitude > 4f)
+        // The hand must be within DodgeDistance of the enemy's root.
+        if ((brain.transform.position - hand.transform.position).sqrMagnitude > DodgeDistance * DodgeDistance)
             return false;
 
         Vector3 attackDirection = Vector3.ProjectOnPlane(handVelocity, Vector3.up).normalized;
